@@ -69,16 +69,21 @@ namespace CompareExcel
             bool rst = true;
             object missing = System.Reflection.Missing.Value;
             Excel.Application xExcel = new Excel.ApplicationClass();
-            Excel.Workbook xBook = xExcel.Workbooks.Open(DatafilePath1.ToString(), missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing);
-            //打开xlsx文件
-            Excel.Worksheet xSheet = (Excel.Worksheet)xBook.Worksheets[1];
+            Excel.Workbook xBook = null;
+            Excel.Workbook xBook2 = null;
 
-            Excel.Workbook xBook2 = xExcel.Workbooks.Open(DatafilePath2.ToString(), missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing);
-            //打开xlsx文件
-            Excel.Worksheet xSheet2 = (Excel.Worksheet)xBook2.Worksheets[1];
-
+            // A workbook that cannot be opened fails the comparison; Excel is still quit and the
+            // result file written.
             try
             {
+                xBook = xExcel.Workbooks.Open(DatafilePath1.ToString(), missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing);
+                //打开xlsx文件
+                Excel.Worksheet xSheet = (Excel.Worksheet)xBook.Worksheets[1];
+
+                xBook2 = xExcel.Workbooks.Open(DatafilePath2.ToString(), missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing);
+                //打开xlsx文件
+                Excel.Worksheet xSheet2 = (Excel.Worksheet)xBook2.Worksheets[1];
+
                 //第二张表总行数
                 int rows2 = xSheet2.UsedRange.Rows.Count;
 
@@ -103,8 +108,8 @@ namespace CompareExcel
                         Boolean found = false;
 
                         // This read has no inner catch. An empty key cell makes Value2 null, so
-                        // ToString throws, the outer catch ends the whole loop, and rst keeps
-                        // whatever value it had.
+                        // ToString throws, the outer catch ends the whole loop, and the comparison
+                        // fails.
                         val = ((Excel.Range)xSheet2.get_Range("A" + i.ToString(), missing)).Value2.ToString();
 
                         // An empty cell has a null Value2, so ToString throws and the value
@@ -308,15 +313,18 @@ namespace CompareExcel
             }
             catch (Exception ex)
             {
-
+                // The comparison did not finish, so it cannot pass.
+                rst = false;
             }
             finally
             {
                 // 对所打开的Excel文件关闭，不保存文件
-                xBook.Close(System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+                if (xBook != null)
+                    xBook.Close(System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
 
                 // Workbooks are closed without saving, so neither input file is changed.
-                xBook2.Close(System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+                if (xBook2 != null)
+                    xBook2.Close(System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
 
                 xExcel.Quit();
 

@@ -49,10 +49,14 @@ namespace CompareExcel.Tests
         }
 
         [Fact]
-        public void AnEmptyKeyEndsTheComparisonKeepingEarlierFailures()
+        public void AnEmptyKeyEndsTheComparisonAsAFailureKeepingEarlierFailures()
         {
             var (log, rst) = Compare("Key,Name,Code,Note,Value\nK1,Pear,10,a,1.5\n,Pear,,b,3\nK9,Plum,7,c,Old\nK3,Plum,7,d,New\nK4,Fig,2,e,4\n");
             Assert.Equal("Row:2 in exported csv: Fail" + Environment.NewLine, log);
+            Assert.Equal("false", rst);
+
+            (log, rst) = Compare("Key,Name,Code,Note,Value\n,Apple,10,a,1.5\nK2,Pear,,b,3\nK3,Plum,7,c,Old\nK3,Plum,7,d,New\nK4,Fig,2,e,4\n");
+            Assert.Equal("", log);
             Assert.Equal("false", rst);
         }
 
