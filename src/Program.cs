@@ -30,7 +30,7 @@ namespace CompareExcel
             {
                 if (p.ProcessName == "EXCEL")
                 {
-                    p.Kill(); ;
+                    p.Kill();
                 }
             }
 
@@ -76,11 +76,11 @@ namespace CompareExcel
             // result file written.
             try
             {
-                xBook = xExcel.Workbooks.Open(DatafilePath1.ToString(), missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing);
+                xBook = xExcel.Workbooks.Open(DatafilePath1, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing);
                 //打开xlsx文件
                 Excel.Worksheet xSheet = (Excel.Worksheet)xBook.Worksheets[1];
 
-                xBook2 = xExcel.Workbooks.Open(DatafilePath2.ToString(), missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing);
+                xBook2 = xExcel.Workbooks.Open(DatafilePath2, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, missing);
                 //打开xlsx文件
                 Excel.Worksheet xSheet2 = (Excel.Worksheet)xBook2.Worksheets[1];
 
@@ -110,13 +110,13 @@ namespace CompareExcel
                         // This read has no inner catch. An empty key cell makes Value2 null, so
                         // ToString throws, the outer catch ends the whole loop, and the comparison
                         // fails.
-                        val = ((Excel.Range)xSheet2.get_Range("A" + i.ToString(), missing)).Value2.ToString();
+                        val = xSheet2.get_Range("A" + i.ToString(), missing).Value2.ToString();
 
                         // An empty cell has a null Value2, so ToString throws and the value
                         // becomes "". An empty cell therefore matches another empty cell.
                         try
                         {
-                            val2 = ((Excel.Range)xSheet2.get_Range("B" + i, missing)).Value2.ToString();
+                            val2 = xSheet2.get_Range("B" + i, missing).Value2.ToString();
                         }
                         catch (Exception ex)
                         {
@@ -128,7 +128,7 @@ namespace CompareExcel
 
                         try
                         {
-                            val4 = ((Excel.Range)xSheet2.get_Range("C" + i, missing)).Value2.ToString();
+                            val4 = xSheet2.get_Range("C" + i, missing).Value2.ToString();
                         }
                         catch (Exception ex)
                         {
@@ -140,7 +140,7 @@ namespace CompareExcel
 
                         try
                         {
-                            val6 = ((Excel.Range)xSheet2.get_Range("E" + i, missing)).Value2.ToString();
+                            val6 = xSheet2.get_Range("E" + i, missing).Value2.ToString();
                         }
                         catch (Exception ex)
                         {
@@ -149,13 +149,11 @@ namespace CompareExcel
                         }
 
 
-                        object findVal = val;
-
                         ArrayList rowslist = new ArrayList();
 
                         // Looks for cells in column 1 whose entire content equals the key; partial
                         // matches are ignored.
-                        Excel.Range Found = ((Excel.Range)xSheet.Columns[1, Type.Missing]).Find(findVal, missing, missing, Excel.XlLookAt.xlWhole, missing, Excel.XlSearchDirection.xlNext, missing, missing, missing);
+                        Excel.Range Found = ((Excel.Range)xSheet.Columns[1, Type.Missing]).Find(val, missing, missing, Excel.XlLookAt.xlWhole, missing, Excel.XlSearchDirection.xlNext, missing, missing, missing);
 
                         if (Found != null)
                         {
@@ -178,7 +176,7 @@ namespace CompareExcel
 
                             try
                             {
-                                excelval2 = ((Excel.Range)xSheet.get_Range("B" + address, missing)).Value2.ToString();
+                                excelval2 = xSheet.get_Range("B" + address, missing).Value2.ToString();
                             }
                             catch (Exception ex)
                             {
@@ -188,7 +186,7 @@ namespace CompareExcel
 
                             try
                             {
-                                excelval4 = ((Excel.Range)xSheet.get_Range("C" + address, missing)).Value2.ToString();
+                                excelval4 = xSheet.get_Range("C" + address, missing).Value2.ToString();
                             }
                             catch (Exception ex)
                             {
@@ -198,7 +196,7 @@ namespace CompareExcel
 
                             try
                             {
-                                excelval = ((Excel.Range)xSheet.get_Range("E" + address, missing)).Value2.ToString();
+                                excelval = xSheet.get_Range("E" + address, missing).Value2.ToString();
                             }
                             catch (Exception ex)
                             {
@@ -240,7 +238,7 @@ namespace CompareExcel
 
                                     try
                                     {
-                                        excelval2 = ((Excel.Range)xSheet.get_Range("B" + address2, "B" + address2)).Value2.ToString();
+                                        excelval2 = xSheet.get_Range("B" + address2, "B" + address2).Value2.ToString();
                                     }
                                     catch (Exception ex)
                                     {
@@ -250,7 +248,7 @@ namespace CompareExcel
 
                                     try
                                     {
-                                        excelval4 = ((Excel.Range)xSheet.get_Range("C" + address2, "C" + address2)).Value2.ToString();
+                                        excelval4 = xSheet.get_Range("C" + address2, "C" + address2).Value2.ToString();
                                     }
                                     catch (Exception ex)
                                     {
@@ -260,7 +258,7 @@ namespace CompareExcel
 
                                     try
                                     {
-                                        excelval = ((Excel.Range)xSheet.get_Range("E" + address2, "E" + address2)).Value2.ToString();
+                                        excelval = xSheet.get_Range("E" + address2, "E" + address2).Value2.ToString();
                                     }
                                     catch (Exception ex)
                                     {
@@ -320,11 +318,11 @@ namespace CompareExcel
             {
                 // 对所打开的Excel文件关闭，不保存文件
                 if (xBook != null)
-                    xBook.Close(System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+                    xBook.Close(missing, missing, missing);
 
                 // Workbooks are closed without saving, so neither input file is changed.
                 if (xBook2 != null)
-                    xBook2.Close(System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+                    xBook2.Close(missing, missing, missing);
 
                 xExcel.Quit();
 
