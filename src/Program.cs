@@ -102,25 +102,25 @@ namespace CompareExcel
                     for (int i = 2; i <= rows2; i++)
                     {
 
-                        string val = "";
-                        string val2 = "";
-                        string val4 = "";
+                        string key = "";
+                        string valB = "";
+                        string valC = "";
                         Boolean found = false;
 
                         // This read has no inner catch. An empty key cell makes Value2 null, so
                         // ToString throws, the outer catch ends the whole loop, and the comparison
                         // fails.
-                        val = xSheet2.get_Range("A" + i.ToString(), missing).Value2.ToString();
+                        key = xSheet2.get_Range("A" + i.ToString(), missing).Value2.ToString();
 
                         // An empty cell has a null Value2, so ToString throws and the value
                         // becomes "". An empty cell therefore matches another empty cell.
                         try
                         {
-                            val2 = xSheet2.get_Range("B" + i, missing).Value2.ToString();
+                            valB = xSheet2.get_Range("B" + i, missing).Value2.ToString();
                         }
                         catch (Exception ex)
                         {
-                            val2 = "";
+                            valB = "";
                         }
 
 
@@ -128,24 +128,24 @@ namespace CompareExcel
 
                         try
                         {
-                            val4 = xSheet2.get_Range("C" + i, missing).Value2.ToString();
+                            valC = xSheet2.get_Range("C" + i, missing).Value2.ToString();
                         }
                         catch (Exception ex)
                         {
 
-                            val4 = "";
+                            valC = "";
                         }
 
-                        String val6 = "";
+                        String valE = "";
 
                         try
                         {
-                            val6 = xSheet2.get_Range("E" + i, missing).Value2.ToString();
+                            valE = xSheet2.get_Range("E" + i, missing).Value2.ToString();
                         }
                         catch (Exception ex)
                         {
 
-                            val6 = "";
+                            valE = "";
                         }
 
 
@@ -153,120 +153,120 @@ namespace CompareExcel
 
                         // Looks for cells in column 1 whose entire content equals the key; partial
                         // matches are ignored.
-                        Excel.Range Found = ((Excel.Range)xSheet.Columns[1, Type.Missing]).Find(val, missing, missing, Excel.XlLookAt.xlWhole, missing, Excel.XlSearchDirection.xlNext, missing, missing, missing);
+                        Excel.Range firstHit = ((Excel.Range)xSheet.Columns[1, Type.Missing]).Find(key, missing, missing, Excel.XlLookAt.xlWhole, missing, Excel.XlSearchDirection.xlNext, missing, missing, missing);
 
-                        if (Found != null)
+                        if (firstHit != null)
                         {
-                            var add = Found.get_Address(missing, missing, Excel.XlReferenceStyle.xlA1, missing, missing);
+                            var firstAddress = firstHit.get_Address(missing, missing, Excel.XlReferenceStyle.xlA1, missing, missing);
 
                             // For a cell the A1 address looks like "$A$5". Substring(1) gives
                             // "A$5", and splitting on '$' leaves "5", the row number.
-                            var address = add.Substring(1).Split('$')[1];
+                            var firstRow = firstAddress.Substring(1).Split('$')[1];
 
                             // Records visited rows so the wrap-around of FindNext can be detected.
-                            rowslist.Add(address);
+                            rowslist.Add(firstRow);
 
-                            string excelval2 = "";
+                            string excelvalB = "";
 
-                            string excelval4 = "";
+                            string excelvalC = "";
 
-                            string excelval = "";
+                            string excelvalE = "";
 
-
-
-                            try
-                            {
-                                excelval2 = xSheet.get_Range("B" + address, missing).Value2.ToString();
-                            }
-                            catch (Exception ex)
-                            {
-                                excelval2 = "";
-                            }
 
 
                             try
                             {
-                                excelval4 = xSheet.get_Range("C" + address, missing).Value2.ToString();
+                                excelvalB = xSheet.get_Range("B" + firstRow, missing).Value2.ToString();
+                            }
+                            catch (Exception ex)
+                            {
+                                excelvalB = "";
+                            }
+
+
+                            try
+                            {
+                                excelvalC = xSheet.get_Range("C" + firstRow, missing).Value2.ToString();
                             }
                             catch (Exception ex)
                             {
 
-                                excelval4 = "";
+                                excelvalC = "";
                             }
 
                             try
                             {
-                                excelval = xSheet.get_Range("E" + address, missing).Value2.ToString();
+                                excelvalE = xSheet.get_Range("E" + firstRow, missing).Value2.ToString();
                             }
                             catch (Exception ex)
                             {
 
-                                excelval = "";
+                                excelvalE = "";
                             }
 
                             // Values are compared as ordinal strings, so the number 1 and the text
                             // "1.0" do not match.
-                            if (val2.Equals(excelval2) && val4.Equals(excelval4) && val6.Equals(excelval))
+                            if (valB.Equals(excelvalB) && valC.Equals(excelvalC) && valE.Equals(excelvalE))
                             {
 
                                 found = true;
                             }
 
-                            Excel.Range ff = null;
+                            Excel.Range nextHit = null;
 
                             // FindNext continues from the last hit and wraps back to the first hit
                             // once the column is exhausted.
                             if (!found)
-                                ff = ((Excel.Range)xSheet.Columns[1, Type.Missing]).FindNext(Found);
+                                nextHit = ((Excel.Range)xSheet.Columns[1, Type.Missing]).FindNext(firstHit);
 
-                            while ((!found) && ff != null)
+                            while ((!found) && nextHit != null)
                             {
 
 
-                                var add2 = ff.get_Address(missing, missing, Excel.XlReferenceStyle.xlA1, missing, missing);
+                                var nextAddress = nextHit.get_Address(missing, missing, Excel.XlReferenceStyle.xlA1, missing, missing);
 
-                                var address2 = add2.Substring(1).Split('$')[1];
+                                var nextRow = nextAddress.Substring(1).Split('$')[1];
 
 
 
                                 // A row seen before means the search has wrapped around, so every
                                 // candidate row has been checked and the loop stops with no match.
-                                if (!rowslist.Contains(address2))
+                                if (!rowslist.Contains(nextRow))
                                 {
 
-                                    rowslist.Add(address2);
+                                    rowslist.Add(nextRow);
 
                                     try
                                     {
-                                        excelval2 = xSheet.get_Range("B" + address2, "B" + address2).Value2.ToString();
+                                        excelvalB = xSheet.get_Range("B" + nextRow, "B" + nextRow).Value2.ToString();
                                     }
                                     catch (Exception ex)
                                     {
-                                        excelval2 = "";
+                                        excelvalB = "";
                                     }
 
 
                                     try
                                     {
-                                        excelval4 = xSheet.get_Range("C" + address2, "C" + address2).Value2.ToString();
-                                    }
-                                    catch (Exception ex)
-                                    {
-
-                                        excelval4 = "";
-                                    }
-
-                                    try
-                                    {
-                                        excelval = xSheet.get_Range("E" + address2, "E" + address2).Value2.ToString();
+                                        excelvalC = xSheet.get_Range("C" + nextRow, "C" + nextRow).Value2.ToString();
                                     }
                                     catch (Exception ex)
                                     {
 
-                                        excelval = "";
+                                        excelvalC = "";
                                     }
 
-                                    if (val2.Equals(excelval2) && val4.Equals(excelval4) && val6.Equals(excelval))
+                                    try
+                                    {
+                                        excelvalE = xSheet.get_Range("E" + nextRow, "E" + nextRow).Value2.ToString();
+                                    }
+                                    catch (Exception ex)
+                                    {
+
+                                        excelvalE = "";
+                                    }
+
+                                    if (valB.Equals(excelvalB) && valC.Equals(excelvalC) && valE.Equals(excelvalE))
                                     {
 
                                         found = true;
@@ -275,12 +275,12 @@ namespace CompareExcel
 
                                     // Only reached for a new row. The loop ends either on a match
                                     // or when the search revisits a row.
-                                    ff = ((Excel.Range)xSheet.Columns[1, Type.Missing]).FindNext(ff);
+                                    nextHit = ((Excel.Range)xSheet.Columns[1, Type.Missing]).FindNext(nextHit);
                                 }
                                 else
                                 {
                                     found = false;
-                                    ff = null;
+                                    nextHit = null;
                                 }
                             }
 
